@@ -1,0 +1,6 @@
+public enum PlayTypes
+{
+    Free,
+    Time,
+    Map
+}
