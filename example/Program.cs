@@ -1,6 +1,4 @@
-// The host's part, played by a console: it loads a scene, runs frames, takes typed input and prints a text picture.
-// dotnet run --project example -- SCENE [Key=Value ...] [seed=N], then commands one a line:
-// wait N | aim X Y | shoot X Y | key space | click NAME | show
+// The host's part: loads a scene, runs frames, takes typed input and prints a text picture (see README).
 using System;
 using System.Linq;
 using UnityEngine;
@@ -36,76 +34,47 @@ while ((line = Console.ReadLine()) != null)
             break;
         case "aim":
         case "shoot":
-            // the button held over the world point for one frame, then, to shoot, released
             Input.mousePosition = new Vector2(float.Parse(word[1]), float.Parse(word[2])) - (Vector2)Camera.main.transform.position;
             Input.mouseHeld = true;
             Engine.Frame();
-            if (word[0] == "shoot")
-            {
-                Input.mouseUp = true;
-                Engine.Frame();
-            }
+            Input.mouseUp = word[0] == "shoot";
+            Engine.Frame();
             break;
         case "key":
             Input.spaceDown = word[1] == "space";
             Engine.Frame();
             break;
         case "click":
-            GameObject target = GameObject.Find(word[1]);
-            if (target)
-            {
-                target.GetComponent<Button>().onClick.Invoke();
-            }
-            else
-            {
-                Console.WriteLine("no active object " + word[1]);
-            }
+            GameObject.Find(word[1])?.GetComponent<Button>().onClick.Invoke();
             break;
         case "show":
             Show();
             break;
-        default:
-            Console.WriteLine("commands: wait N | aim X Y | shoot X Y | key space | click NAME | show");
-            break;
     }
 }
 
-// active sprites as the first letter of their sprite's name, x from -6 to 6 in steps of 0.5 and y from 10
-// to -10 in steps of 0.86 (about a row of balls); sprites wider than 2 fill their width; then the active UI
+// sprites as the first letter of their name, from x -6 to 6 in steps of 0.5 and from y 10 to -10 in steps
+// of 0.86 (a row of balls); a sprite wider than 2 fills its width. Then the UI: texts and images.
 static void Show()
 {
     char[][] picture = Enumerable.Range(0, 24).Select(_ => new string(' ', 24).ToCharArray()).ToArray();
     foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy))
     {
-        SpriteRenderer renderer = obj.GetComponent<SpriteRenderer>();
+        Sprite sprite = obj.GetComponent<SpriteRenderer>()?.sprite;
         Vector3 at = obj.transform.position;
+        float half = sprite?.size.x > 2 ? sprite.size.x / 2 : 0;
         int row = (int)Math.Floor((10 - at.y) / 0.86f);
-        if (renderer == null || renderer.sprite == null || row < 0 || row >= 24)
-        {
-            continue;
-        }
-        float half = renderer.sprite.size.x > 2 ? renderer.sprite.size.x / 2 : 0;
-        for (int col = (int)Math.Floor((at.x - half + 6) / 0.5f); col <= (int)Math.Floor((at.x + half + 6) / 0.5f); col++)
+        for (int col = (int)Math.Floor((at.x - half + 6) / 0.5f); sprite != null && row >= 0 && row < 24 && col <= (at.x + half + 6) / 0.5f; col++)
         {
             if (col >= 0 && col < 24)
             {
-                picture[row][col] = renderer.sprite.name[0];
+                picture[row][col] = sprite.name[0];
             }
         }
     }
-    Console.WriteLine("+" + new string('-', 24) + "+");
-    foreach (char[] row in picture)
+    Console.WriteLine(string.Join("\n", picture.Select(r => "|" + new string(r) + "|")));
+    foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy && (o.GetComponent<Image>() != null || o.GetComponent<Text>() != null)))
     {
-        Console.WriteLine("|" + new string(row) + "|");
-    }
-    Console.WriteLine("+" + new string('-', 24) + "+");
-    foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy))
-    {
-        Image image = obj.GetComponent<Image>();
-        Text text = obj.GetComponent<Text>();
-        if (image != null || text != null)
-        {
-            Console.WriteLine(obj.name + (image != null ? " [" + image.sprite?.name + "]" : "") + (text != null ? ": " + text.text : ""));
-        }
+        Console.WriteLine(obj.name + (obj.GetComponent<Image>() != null ? " [" + obj.GetComponent<Image>().sprite?.name + "]" : "") + ": " + obj.GetComponent<Text>()?.text);
     }
 }

@@ -13,7 +13,7 @@ public static class Scenes
         Engine.Scenes["Levels"] = Levels;
     }
 
-    static GameObject Make(string name, float x, float y, Transform parent = null, bool active = true)
+    static GameObject Make(string name, float x = 0, float y = 0, Transform parent = null, bool active = true)
     {
         GameObject obj = new GameObject(name);
         obj.SetActive(active);
@@ -22,20 +22,13 @@ public static class Scenes
         return obj;
     }
 
-    static SpriteRenderer Draw(GameObject obj, string sprite, float width, float height)
-    {
-        SpriteRenderer renderer = obj.AddComponent<SpriteRenderer>();
-        renderer.sprite = new Sprite(sprite, width, height);
-        return renderer;
-    }
-
     static void GameScenes()
     {
-        Make("Main Camera", 0, 0).AddComponent<Camera>();
-        Make("EventSystem", 0, 0).AddComponent<EventSystem>();
-        Make("ManagerAds", 0, 0).AddComponent<ManagerAds>();
+        Make("Main Camera").AddComponent<Camera>();
+        Make("EventSystem").AddComponent<EventSystem>();
+        Make("ManagerAds").AddComponent<ManagerAds>();
 
-        ManagerController manager = Make("ManagerController", 0, 0).AddComponent<ManagerController>();
+        ManagerController manager = Make("ManagerController").AddComponent<ManagerController>();
         manager.NumTypeBall = 7;
         manager.Directs = new List<Vector2>();
         manager.BallImgs = new List<Sprite>();
@@ -45,7 +38,7 @@ public static class Scenes
         }
         manager.BonusSprite = new List<Sprite> { new Sprite("x2", 1, 1), new Sprite("x3", 1, 1), new Sprite("x4", 1, 1) };
 
-        GameObject ball = Make("Ball", 0, 0, null, false);
+        GameObject ball = Make("Ball", active: false);
         ball.tag = "Ball";
         ball.AddComponent<SpriteRenderer>().sprite = manager.BallImgs[0];
         Rigidbody2D body = ball.AddComponent<Rigidbody2D>();
@@ -58,10 +51,10 @@ public static class Scenes
         manager.BallPrefab = ball;
 
         GameObject top = Make("Top", 0, 8);
-        Draw(top, "Top", 12, 1);
+        top.AddComponent<SpriteRenderer>().sprite = new Sprite("Top", 12, 1);
         top.AddComponent<BoxCollider2D>().size = new Vector2(12, 1);
         manager.Top = top.transform;
-        manager.Follow = Make("Follow", 0, 0, top.transform).transform;
+        manager.Follow = Make("Follow", parent: top.transform).transform;
         manager.DirectObj = Make("DirectObj", 0, -8).transform;
         manager.SecondBallPos = Make("SecondBallPos", -2, -8.5f).transform;
         for (int side = -1; side <= 1; side += 2)
@@ -72,22 +65,22 @@ public static class Scenes
         }
 
         GameObject line = Make("LineGameOver", 0, -4);
-        Draw(line, "Line", 12, 0.2f);
+        line.AddComponent<SpriteRenderer>().sprite = new Sprite("Line", 12, 0.2f);
         line.AddComponent<BoxCollider2D>().size = new Vector2(12, 0.2f);
         line.AddComponent<LineGameOver>();
 
-        Topbar topbar = Make("Topbar", 0, 0).AddComponent<Topbar>();
-        topbar.Score = Make("Score", 0, 0, topbar.transform).AddComponent<Text>();
-        topbar.BestScore = Make("BestScore", 0, 0, topbar.transform).AddComponent<Text>();
+        Topbar topbar = Make("Topbar").AddComponent<Topbar>();
+        topbar.Score = Make("Score", parent: topbar.transform).AddComponent<Text>();
+        topbar.BestScore = Make("BestScore", parent: topbar.transform).AddComponent<Text>();
         manager.TopBar = topbar;
 
-        GameBoard board = Make("GameBoard", 0, 0).AddComponent<GameBoard>();
-        board.GameOver = Make("GameOver", 0, 0, board.transform, false);
+        GameBoard board = Make("GameBoard").AddComponent<GameBoard>();
+        board.GameOver = Make("GameOver", parent: board.transform, active: false);
         board.GameOver.AddComponent<Text>();
-        board.LevelComplete = Make("LevelComplete", 0, 0, board.transform, false);
+        board.LevelComplete = Make("LevelComplete", parent: board.transform, active: false);
         board.LevelComplete.AddComponent<Text>();
 
-        SoundManager sound = Make("SoundManager", 0, 0).AddComponent<SoundManager>();
+        SoundManager sound = Make("SoundManager").AddComponent<SoundManager>();
         sound.Source = sound.gameObject.AddComponent<AudioSource>();
         sound.Aooga = sound.gameObject.AddComponent<AudioSource>();
         sound.Aooga.clip = new AudioClip("Aooga");
@@ -100,7 +93,7 @@ public static class Scenes
         GameObject[] shown = new GameObject[5];
         for (int i = 2; i <= 4; i++)
         {
-            shown[i] = Make("x" + i, 0, 0, null, false);
+            shown[i] = Make("x" + i, active: false);
             shown[i].AddComponent<Text>().text = "x" + i;
             BonusMultiplier bonus = shown[i].AddComponent<BonusMultiplier>();
             bonus.Value = i;
@@ -110,24 +103,24 @@ public static class Scenes
         manager.x3 = shown[3];
         manager.x4 = shown[4];
 
-        manager.Effect = Make("Effect", 0, 0, null, false);
-        manager.Effect3 = Make("Effect3", 0, 0, null, false);
-        manager.Bonus = Make("Bonus", 0, 0, null, false);
-        Make("Mark", 0, 0, manager.Bonus.transform).AddComponent<SpriteRenderer>();
+        manager.Effect = Make("Effect", active: false);
+        manager.Effect3 = Make("Effect3", active: false);
+        manager.Bonus = Make("Bonus", active: false);
+        Make("Mark", parent: manager.Bonus.transform).AddComponent<SpriteRenderer>();
     }
 
     static void Levels()
     {
-        LevelController levels = Make("LevelController", 0, 0).AddComponent<LevelController>();
+        LevelController levels = Make("LevelController").AddComponent<LevelController>();
         levels.ImgOpen = new Sprite("Open", 1, 1);
         levels.ImgOn = new Sprite("On", 1, 1);
         levels.ImgLock = new Sprite("Lock", 1, 1);
 
-        GameObject item = Make("Level", 0, 0, null, false);
+        GameObject item = Make("Level", active: false);
         item.AddComponent<Image>();
         item.AddComponent<Button>();
         LevelItem levelItem = item.AddComponent<LevelItem>();
-        Make("Text", 0, 0, item.transform).AddComponent<Text>();
+        Make("Text", parent: item.transform).AddComponent<Text>();
         levelItem.Stars = new List<GameObject>();
         Sprite star = new Sprite("Star", 1, 1);
         for (int i = 0; i < 3; i++)
