@@ -111,7 +111,7 @@ public class ManagerController : MonoBehaviour
         Directs.Add(new Vector2(-BallWidth, 0));
         Directs.Add(new Vector2(-BallWidth / 2, -BallHeight));
         Directs.Add(new Vector2(BallWidth / 2, -BallHeight));
-        if (PlayerPrefs.GetInt("TypePlay", 2) == 2)
+        if (PlayerPrefs.GetInt("TypePlay", 1) == 2)
         {
             SpeedFallingDown = new Vector2(0, -0.15f);
         }
@@ -348,7 +348,6 @@ public class ManagerController : MonoBehaviour
         Time.timeScale = 1;
         indexCombo = 0;
         PlayerPrefs.SetInt("Score", 0);
-        TopBar.BestScore.text = GetBestScore().ToString();
         TopBar.Score.text = GetScore().ToString();
         GetPlayType();
         switch (PlayType)
@@ -371,6 +370,7 @@ public class ManagerController : MonoBehaviour
                 InitFreeMap();
                 break;
         }
+        TopBar.BestScore.text = GetBestScore().ToString();
 
         _firstBall = GetBall(DirectObj.position);
         _firstBall.SetId(GetTypeBall(), 0, 0);
