@@ -75,6 +75,6 @@ static void Show()
     Console.WriteLine(string.Join("\n", picture.Select(r => "|" + new string(r) + "|")));
     foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy && (o.GetComponent<Image>() != null || o.GetComponent<Text>() != null)))
     {
-        Console.WriteLine(obj.name + (obj.GetComponent<Image>() != null ? " [" + obj.GetComponent<Image>().sprite?.name + "]" : "") + ": " + obj.GetComponent<Text>()?.text);
+        Console.WriteLine(obj.name + (obj.GetComponent<Image>() != null ? " [" + obj.GetComponent<Image>().sprite?.name + "]" : "") + (obj.GetComponent<Text>() is Text text ? ": " + text.text : ""));
     }
 }

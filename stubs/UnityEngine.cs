@@ -312,13 +312,12 @@ public static class Engine
     {
         Time.deltaTime = 0.02f * Time.timeScale;
         Time.time += Time.deltaTime;
-        List<MonoBehaviour> behaviours = Objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(Live).ToList();
-        foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started && Live(b)))
+        // what a Start makes starts in the same frame
+        for (List<MonoBehaviour> fresh; (fresh = Behaviours().FindAll(b => !b.started)).Count > 0;)
         {
-            behaviour.started = true;
-            Send(behaviour, "Start");
+            fresh.Where(Live).ToList().ForEach(b => { b.started = true; Send(b, "Start"); });
         }
-        behaviours.Where(Live).ToList().ForEach(b => Send(b, "Update"));
+        Behaviours().Where(Live).ToList().ForEach(b => Send(b, "Update"));
         Physics();
         var calls = invokes.FindAll(c => c.time <= Time.time);
         invokes.RemoveAll(calls.Contains);
@@ -350,6 +349,8 @@ public static class Engine
         gameObject.components.ForEach(c => c.destroyed = true);
         gameObject.transform.children.ForEach(c => Mark(c.gameObject));
     }
+
+    static List<MonoBehaviour> Behaviours() => Objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(Live).ToList();
 
     static bool Live(Behaviour behaviour) => behaviour && behaviour.enabled && behaviour.gameObject.activeInHierarchy;
 

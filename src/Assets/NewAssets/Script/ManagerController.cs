@@ -659,7 +659,7 @@ public class ManagerController : MonoBehaviour
                 }
                 int level = PlayerPrefs.GetInt("Level");
                 List<int> listLevels = LevelController.ReadLevel();
-                listLevels[PlayerPrefs.GetInt("Level") - 1] = Mathf.Max(listLevels[PlayerPrefs.GetInt("Level")] - 1,score);
+                listLevels[PlayerPrefs.GetInt("Level") - 1] = Mathf.Max(listLevels[PlayerPrefs.GetInt("Level") - 1],score);
                 if (PlayerPrefs.GetInt("Level") < 45 && listLevels[PlayerPrefs.GetInt("Level")] == -1)
                 {
                     listLevels[PlayerPrefs.GetInt("Level")] = 0;
