@@ -73,8 +73,13 @@ static void Show()
         }
     }
     Console.WriteLine(string.Join("\n", picture.Select(r => "|" + new string(r) + "|")));
-    foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy && (o.GetComponent<Image>() != null || o.GetComponent<Text>() != null)))
+    foreach (GameObject obj in Engine.Objects.Where(o => o.activeInHierarchy))
     {
-        Console.WriteLine(obj.name + (obj.GetComponent<Image>() != null ? " [" + obj.GetComponent<Image>().sprite?.name + "]" : "") + (obj.GetComponent<Text>() is Text text ? ": " + text.text : ""));
+        Image image = obj.GetComponent<Image>();
+        Text text = obj.GetComponent<Text>();
+        if (image != null || text != null)
+        {
+            Console.WriteLine(obj.name + (image != null ? " [" + image.sprite?.name + "]" : "") + (text != null ? ": " + text.text : ""));
+        }
     }
 }

@@ -404,7 +404,7 @@ public static class Engine
         {
             for (int j = i + 1; j < colliders.Count; j++)
             {
-                if (Overlap(colliders[i], colliders[j]) || Overlap(colliders[j], colliders[i]))
+                if (Overlap(colliders[i], colliders[j]))
                 {
                     now.Add((colliders[i], colliders[j]));
                 }
@@ -423,6 +423,10 @@ public static class Engine
     // a circle with a circle or with a box
     static bool Overlap(Collider2D a, Collider2D b)
     {
+        if (a is BoxCollider2D)
+        {
+            (a, b) = (b, a);
+        }
         Vector2 d = b.transform.position - a.transform.position;
         Vector2 size = b is BoxCollider2D box ? box.size : Vector2.zero;
         float reach = b is CircleCollider2D other ? other.radius : 0;
