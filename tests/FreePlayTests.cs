@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +11,8 @@ public class FreePlayTests
         Game.Load("GameScenes");
         Assert.Equal(new[] { 10, 10, 10, 10, 0 }, new[] { Game.Count(0), Game.Count(1), Game.Count(2), Game.Count(3), Game.Count(4) });
         Assert.Equal("0", Game.Manager.TopBar.Score.text);
+        Game.Load("GameScenes", "NumTypeBall=7");
+        Assert.Contains(Game.Manager.Balls.Cast<BallScript>(), ball => ball?.Id == 7);
     }
 
     [Fact]

@@ -124,7 +124,7 @@ public class ManagerController : MonoBehaviour
         {
             TimeReSpawn = BallHeight/(-SpeedFallingDown.y*0.02f)/100*2;
         }
-        for (int i = 0; i < NumTypeBall; i++)
+        for (int i = 0; i < TypeBallCount.Length; i++)
         {
             TypeBallCount[i] = 1;
         }
