@@ -420,7 +420,7 @@ public class ManagerController : MonoBehaviour
                     FlyingBall = _firstBall;
                     IsMoving = true;
                     _moveDirect.x = Mathf.Cos((_directAngle.z + 90) * Mathf.Deg2Rad);
-                    _moveDirect.y = Mathf.Sin((_directAngle.z + 90) * 0.017453292f);
+                    _moveDirect.y = Mathf.Sin((_directAngle.z + 90) * Mathf.Deg2Rad);
                     _moveDirect *= 20;
                     _firstBall.GetComponent<Rigidbody2D>().velocity = _moveDirect;
                     _firstBall.GetComponent<Rigidbody2D>().isKinematic = false;
