@@ -91,8 +91,6 @@ public class ManagerController : MonoBehaviour
         InitPos.x = -(NumColl - 2 - 3) * BallWidth / 2 - BallWidth / 4;
         IsMoveDown = true;
 
-        int type = PlayerPrefs.GetInt("TypePlay", 1);
-
         if (PlayType == PlayTypes.Free || PlayType == PlayTypes.Time)
         {
             InitPos.y = Top.position.y + BallHeight;
@@ -287,7 +285,7 @@ public class ManagerController : MonoBehaviour
                     ball.GetComponent<Rigidbody2D>().gravityScale = 2;
                     ball.GetComponent<CircleCollider2D>().enabled = false;
                     ball.GetComponent<Rigidbody2D>()
-                        .AddForce((Vector2) new Vector3(Random.Range(10, 100), Random.Range(10, 100), 0));
+                        .AddForce(new Vector3(Random.Range(10, 100), Random.Range(10, 100), 0));
                     Destroy(ball, 1f);
                 }
             }
@@ -657,7 +655,6 @@ public class ManagerController : MonoBehaviour
                 {
                     score = 1;
                 }
-                int level = PlayerPrefs.GetInt("Level");
                 List<int> listLevels = LevelController.ReadLevel();
                 listLevels[PlayerPrefs.GetInt("Level") - 1] = Mathf.Max(listLevels[PlayerPrefs.GetInt("Level") - 1],score);
                 if (PlayerPrefs.GetInt("Level") < 45 && listLevels[PlayerPrefs.GetInt("Level")] == -1)
@@ -804,7 +801,7 @@ public class ManagerController : MonoBehaviour
                         ballDown.GetComponent<Rigidbody2D>().isKinematic = false;
                         ballDown.GetComponent<Rigidbody2D>().gravityScale = 2;
                         ballDown.GetComponent<CircleCollider2D>().enabled = false;
-                        ballDown.GetComponent<Rigidbody2D>().AddForce((Vector2)new Vector3(Random.Range(10,100),Random.Range(10,100),0));
+                        ballDown.GetComponent<Rigidbody2D>().AddForce(new Vector3(Random.Range(10,100),Random.Range(10,100),0));
                         Destroy(ballDown,1f);
                     }
                 }
